@@ -1,0 +1,40 @@
+using System;
+using AutoMate.Plugins.SystemPlugin.Actions.EnvironmentVariables;
+using AutoMate.Resources.Plugins.SystemPlugin;
+
+namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.EnvironmentVariables
+{
+  public static class RuntimeHelper
+  {
+    /// <summary>
+    /// Maps "user", "machine" or "process" to a target, case-sensitively. Null yields User, and any
+    /// other text throws InvalidScope.
+    /// </summary>
+    public static EnvironmentVariableTarget GetScopeFromString(string varScope)
+    {
+      EnvironmentVariableTarget variableTarget = EnvironmentVariableTarget.User;
+      string scope = varScope;
+      if (scope != null)
+      {
+        switch (scope)
+        {
+          case "user":
+            variableTarget = EnvironmentVariableTarget.User;
+            break;
+          case "machine":
+            variableTarget = EnvironmentVariableTarget.Machine;
+            break;
+          case "process":
+            variableTarget = EnvironmentVariableTarget.Process;
+            break;
+          default:
+            throw new ActivityException((IConvertible) EnvironmentVariablesError.InvalidScope, R.ErrorEnvironmentVariableInvalidScope_f, new object[1]
+            {
+              (object) varScope
+            });
+        }
+      }
+      return variableTarget;
+    }
+  }
+}
