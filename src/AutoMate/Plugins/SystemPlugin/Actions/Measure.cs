@@ -1,0 +1,10 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions
+{
+    public enum Measure
+    {
+        Milliseconds,
+        Seconds,
+        Minutes,
+        Hours
+    }
+}
