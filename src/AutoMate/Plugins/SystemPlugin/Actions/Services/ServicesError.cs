@@ -1,0 +1,8 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions.Services
+{
+    public enum ServicesError
+    {
+        AccessDenied,
+        RemoteQueryFailure
+    }
+}
