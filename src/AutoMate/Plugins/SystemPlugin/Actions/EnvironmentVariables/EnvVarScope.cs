@@ -1,0 +1,9 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions.EnvironmentVariables
+{
+    public enum EnvVarScope
+    {
+        User,
+        Machine,
+        Process
+    }
+}
