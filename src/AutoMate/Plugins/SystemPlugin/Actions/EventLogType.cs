@@ -1,0 +1,9 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions
+{
+    public enum EventLogType
+    {
+        Information,
+        Warning,
+        Error
+    }
+}
