@@ -1,0 +1,13 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions
+{
+    public enum WMIErrors
+    {
+        None,
+        UserAccess,
+        Transport,
+        Syntax,
+        NullValue,
+        QueryReturnedNullValues,
+        Unknown
+    }
+}
