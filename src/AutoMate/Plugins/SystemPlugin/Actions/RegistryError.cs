@@ -1,0 +1,11 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions
+{
+    public enum RegistryError
+    {
+        NoRootKey,
+        FailedToFindKey,
+        FailedToFindValue,
+        AlreadyExists,
+        InvalidData
+    }
+}
