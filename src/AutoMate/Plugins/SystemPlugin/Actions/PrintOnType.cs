@@ -1,0 +1,9 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions
+{
+    public enum PrintOnType
+    {
+        DefaultPrinter,
+        SpecificPrinter,
+        AllPrinters
+    }
+}

@@ -1,0 +1,9 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions
+{
+    public enum PrinterError
+    {
+        PrinterDoesnotExist,
+        PrinterNotFound,
+        UrlDoesnotExist
+    }
+}
