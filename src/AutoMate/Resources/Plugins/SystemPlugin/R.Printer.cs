@@ -12,7 +12,6 @@ namespace AutoMate.Resources.Plugins.SystemPlugin
         public static string ActivityRunningPrinterPrintToSpecific = "Printing \"{0}\" on \"{1}\".";
         public static string ActivityRunningPrinterPrintUrl = "Printing the page \"{0}\" on the default printer \"{1}\".";
         public static string ActivityRunningPrinterSet = "Making \"{0}\" the default printer.";
-        public static string ErrorAccessDenied = "Access is denied.";
         public static string ErrorCannotRemote_f = "Cannot connect to the remote machine: {0}";
         public static string FileDoesnotExit = "No file matches the document path.";
         public static string NoDefaultPrinter = "There is no default printer.";
