@@ -1,0 +1,8 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions
+{
+    public enum SetDateAndTimeType
+    {
+        SynchronizeSystemTime,
+        ExpressionValue
+    }
+}

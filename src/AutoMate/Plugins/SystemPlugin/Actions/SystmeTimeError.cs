@@ -1,0 +1,7 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions
+{
+    public enum SystmeTimeError
+    {
+        DateTime
+    }
+}
