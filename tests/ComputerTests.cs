@@ -93,7 +93,7 @@ namespace Tests
 
             var passed = Run("Computer.Suspend IsWakeUp=true TimePickerType=TimePicker ExpressionValueTime=00:00:00");
             Assert.Equal(0, passed.Steps.ExitCode);
-            Assert.Contains("the step is skipped", passed.Steps.Output);
+            Assert.Contains("log: Skipped: the wake-up time is not", passed.Steps.Output);
             Assert.Empty(passed.Calls);
         }
 
