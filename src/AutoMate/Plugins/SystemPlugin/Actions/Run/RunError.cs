@@ -1,0 +1,10 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions.Run
+{
+    public enum RunError
+    {
+        System,
+        CannotFindFile,
+        FileExists,
+        FileCouldNotBeOpened
+    }
+}

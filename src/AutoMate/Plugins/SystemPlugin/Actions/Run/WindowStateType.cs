@@ -1,0 +1,10 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions.Run
+{
+    public enum WindowStateType
+    {
+        Normal,
+        Hidden,
+        Minimized,
+        Maximized
+    }
+}
