@@ -2,7 +2,6 @@ using System;
 using AutoMate.Plugins.SystemPlugin.Actions.Processes;
 using AutoMate.Plugins.Runtime;
 using AutoMate.Plugins.Types;
-using AutoMate.Plugins.System.Runtime;
 using RS = AutoMate.Resources.Plugins.SystemPlugin.R;
 using AutoMate.Plugins.SystemPlugin.Activities.Processes;
 using AutoMate.Plugins.SystemPlugin.Binders.Processes;

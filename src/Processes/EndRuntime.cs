@@ -8,7 +8,6 @@ using AutoMate.Plugins.SystemPlugin.Binders.Processes;
 using AutoMate.Plugins.SystemPlugin.ServiceManagers;
 using System.Runtime.InteropServices;
 using DataSet = AutoMate.Plugins.Types.DataSet;
-using AutoMate.Plugins.System.Runtime;
 
 namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
 {

@@ -103,7 +103,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
                                          return binder.SortOrder == SortOrder.Ascending ? rval : -rval;
                                      });
             }
-            var loop = processList.GetEnumerator();
+            IEnumerator<ProcessInfo> loop = processList.GetEnumerator();
             loop.Reset();
             args.LoopParameter = loop;
         }

@@ -6,7 +6,6 @@ using RS = AutoMate.Resources.Plugins.SystemPlugin.R;
 using AutoMate.Plugins.SystemPlugin.Activities.Processes;
 using AutoMate.Plugins.SystemPlugin.Binders.Processes;
 using AutoMate.Plugins.SystemPlugin.ServiceManagers;
-using AutoMate.Plugins.System.Runtime;
 using System.Runtime.InteropServices;
 using System.IO;
 

@@ -1,0 +1,10 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions.Processes
+{
+    public enum E
+    {
+        ErrorInProcessFunction,
+        ErrorProcDoesntExist,
+        ErrorProcInfoError,
+        ErrorAffinityNotValidFmt
+    }
+}

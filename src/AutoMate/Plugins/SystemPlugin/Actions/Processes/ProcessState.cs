@@ -1,0 +1,8 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions.Processes
+{
+    public enum ProcessState
+    {
+        Running,
+        NotRunning
+    }
+}

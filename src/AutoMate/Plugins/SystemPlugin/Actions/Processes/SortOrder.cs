@@ -1,0 +1,9 @@
+namespace AutoMate.Plugins.SystemPlugin.Actions.Processes
+{
+    public enum SortOrder
+    {
+        None,
+        Ascending,
+        Descending
+    }
+}
