@@ -10,7 +10,8 @@ using AutoMate.Resources.Plugins.SystemPlugin;
 namespace AutoMate.Plugins.SystemPlugin.ServiceManagers
 {
     /// <summary>
-    /// The processes of one machine: this one (LocalManager) or another through WMI (RemoteManager).
+    /// The processes and services of one machine: this one (LocalManager) or another through WMI
+    /// (RemoteManager).
     /// Connect before use; Disconnect (or Dispose) after.
     /// </summary>
     public abstract class SystemManager : IDisposable
@@ -21,7 +22,7 @@ namespace AutoMate.Plugins.SystemPlugin.ServiceManagers
         /// <summary>The step the manager works for.</summary>
         public IRuntimeContext Context { get; set; }
 
-        /// <summary>How long connecting may take.</summary>
+        /// <summary>How long connecting, or a service's change to its new state, may take.</summary>
         public TimeSpan Timeout { get; set; } = TimeSpan.FromSeconds(30);
 
         public abstract void Connect();
@@ -48,6 +49,23 @@ namespace AutoMate.Plugins.SystemPlugin.ServiceManagers
 
         /// <summary>Lets the process run only on the given CPUs (0 = the first).</summary>
         public abstract void SetProcessAffinity(int id, int[] cpus);
+
+        public abstract void InstallService(string path, string name, string displayName, ServiceErrorSeverity severity,
+            ServiceType type, ServiceRunType runType, bool interactive, string user, string password);
+
+        public abstract void UninstallService(string name);
+        public abstract void StartService(string name);
+
+        /// <summary>Stops the service; forced, the services that depend on it are stopped first.</summary>
+        public abstract void StopService(string name, bool force);
+
+        public abstract void PauseService(string name);
+        public abstract void ResumeService(string name);
+
+        /// <summary>Running, Stopped, Paused, StartPending ...</summary>
+        public abstract string GetServiceState(string name);
+
+        public abstract IList<Service> GetAllServices(bool includeDrivers);
 
         /// <summary>The processes whose name, file name or full path is the name (in any case).</summary>
         public List<ProcessInfo> FindProcessesByName(string name, bool useWmi)

@@ -3,6 +3,11 @@ namespace AutoMate.Plugins.SystemPlugin.Actions.Services
     public enum ServicesError
     {
         AccessDenied,
-        RemoteQueryFailure
+        RemoteQueryFailure,
+        NotFound,
+        AlreadyExists,
+        DependentServicesRunning,
+        Timeout,
+        Failed
     }
 }
