@@ -163,10 +163,16 @@ namespace AutoMate.Plugins.Runtime
         /// <summary>The value with %name% resolved; an empty value is refused, naming the property.</summary>
         public string RFilter(string value, string name)
         {
-            var resolved = Task == null ? value : Task.Resolve(value);
+            var resolved = Resolve(value);
             if (string.IsNullOrWhiteSpace(resolved))
                 throw new ActivityException(0, "The property {0} needs a value.", name);
             return resolved;
+        }
+
+        /// <summary>The value with %name% resolved; it may be empty.</summary>
+        protected string Resolve(string value)
+        {
+            return Task == null ? value : Task.Resolve(value);
         }
     }
 

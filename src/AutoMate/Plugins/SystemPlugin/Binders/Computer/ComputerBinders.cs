@@ -52,7 +52,7 @@ namespace AutoMate.Plugins.SystemPlugin.Binders.Computer
         public string Message { get; set; }
         public string Time { get; set; }
         public Measure Measure { get; set; }
-        public string RRemoteMachine => Task == null ? RemoteMachine : Task.Resolve(RemoteMachine);
+        public string RRemoteMachine => Resolve(RemoteMachine);
         public int RTime => int.Parse(RFilter(Time, "Time"));
     }
 
@@ -72,7 +72,7 @@ namespace AutoMate.Plugins.SystemPlugin.Binders.Computer
         public string Port { get; set; }
         public string ExpressionValue { get; set; }
         // Both are read before the runtime checks IsServer, so they may be empty.
-        public string RTimeServer => Task == null ? TimeServer : Task.Resolve(TimeServer);
-        public int RPort => string.IsNullOrEmpty(Port) ? 0 : int.Parse(Task == null ? Port : Task.Resolve(Port));
+        public string RTimeServer => Resolve(TimeServer);
+        public int RPort => string.IsNullOrEmpty(Port) ? 0 : int.Parse(Resolve(Port));
     }
 }

@@ -17,7 +17,7 @@ namespace AutoMate.Plugins.SystemPlugin.Binders.Printer
         public string Dataset { get; set; }
         public MachineScopes MachineScopes { get; set; }
         public string Domain { get; set; }
-        public string RDomain => Task == null ? Domain : Task.Resolve(Domain);
+        public string RDomain => Resolve(Domain);
         public string Computer { get; set; }
         public string RComputer => RFilter(Computer, "Computer");
         public string Username { get; set; }

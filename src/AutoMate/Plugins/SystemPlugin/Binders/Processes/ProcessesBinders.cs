@@ -15,7 +15,7 @@ namespace AutoMate.Plugins.SystemPlugin.Binders.Processes
         /// <summary>The resolved wildcard name (* and ?) as a whole-name, case-insensitive pattern; null when empty.</summary>
         protected Regex Wildcard(string value)
         {
-            var name = Task == null ? value : Task.Resolve(value);
+            var name = Resolve(value);
             if (string.IsNullOrWhiteSpace(name))
                 return null;
             return new Regex("^" + Regex.Escape(name).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", RegexOptions.IgnoreCase);

@@ -14,7 +14,7 @@ namespace AutoMate.Plugins.SystemPlugin.Binders.Registry
         public string Key { get; set; }
         public string RKey => RFilter(Key, "Key");
         public string ValueName { get; set; }
-        public string RValueName => Task == null ? ValueName : Task.Resolve(ValueName);
+        public string RValueName => Resolve(ValueName);
         public RegistryValueKindMethod RegistryValueKindMethod { get; set; }
         public string ValueData { get; set; }
         public string RValueData => RFilter(ValueData, "ValueData");
