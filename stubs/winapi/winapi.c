@@ -2,9 +2,13 @@
  * Stand-in for the Windows system DLLs that the plug-in's own code calls (user32, powrprof,
  * advapi32, kernel32, winspool.drv, shell32). Built with gcc into libuser32.so, libpowrprof.so,
  * ... which Mono loads for user32.dll etc. Each entry point appends one line with its arguments
- * to the file named by WINAPI_STUB_LOG (standard error if unset) and answers success. It never
- * touches the real machine, but for the printer default, which it hands on to CUPS.
+ * to the file named by WINAPI_STUB_LOG (standard error if unset) and answers success, but for the
+ * service control manager (advapi32), which keeps a table of services in the process and answers
+ * Windows' errors. It never touches the real machine, but for the printer default, which it hands
+ * on to CUPS.
  */
+#include <ctype.h>
+#include <errno.h>
 #include <spawn.h>
 #include <stdarg.h>
 #include <stdint.h>
@@ -362,4 +366,285 @@ BOOL SetDefaultPrinterW(const WCHAR *name)
     if (posix_spawnp(&pid, "lpadmin", NULL, NULL, argv, environ) != 0 || waitpid(pid, &status, 0) != pid)
         return 0;
     return WIFEXITED(status) && WEXITSTATUS(status) == 0;
+}
+
+/*
+ * Stand-in for advapi32's service control manager: a table of services that lasts as long as the
+ * process. Services are created with CreateServiceW and change state only through StartServiceW
+ * and ControlService, at once (there is no program behind them). A failing call sets errno, which
+ * Mono hands on as the last Windows error.
+ */
+
+#define ERROR_INVALID_HANDLE 6
+#define ERROR_NOT_ENOUGH_MEMORY 8
+#define ERROR_INVALID_PARAMETER 87
+#define ERROR_MORE_DATA 234
+#define ERROR_INVALID_SERVICE_CONTROL 1052
+#define ERROR_SERVICE_ALREADY_RUNNING 1056
+#define ERROR_SERVICE_DOES_NOT_EXIST 1060
+#define ERROR_SERVICE_NOT_ACTIVE 1062
+#define ERROR_SERVICE_EXISTS 1073
+
+#define SERVICE_STOPPED 1
+#define SERVICE_RUNNING 4
+#define SERVICE_PAUSED 7
+#define SERVICE_CONTROL_STOP 1
+#define SERVICE_CONTROL_PAUSE 2
+#define SERVICE_CONTROL_CONTINUE 3
+#define SERVICE_ACTIVE 1
+#define SERVICE_INACTIVE 2
+#define SERVICE_NAME_LENGTH 257
+
+typedef struct
+{
+    DWORD serviceType, currentState, controlsAccepted, win32ExitCode, serviceSpecificExitCode, checkPoint, waitHint;
+} SERVICE_STATUS;
+
+typedef struct
+{
+    WCHAR *serviceName, *displayName;
+    SERVICE_STATUS status;
+} ENUM_SERVICE_STATUSW;
+
+typedef struct
+{
+    int used;
+    WCHAR name[SERVICE_NAME_LENGTH], displayName[SERVICE_NAME_LENGTH];
+    DWORD type, startType;
+    char path[1024];
+    SERVICE_STATUS status;
+} SCM_SERVICE;
+
+static SCM_SERVICE services[256];
+static int scm_manager;
+
+/* Sets the Windows error and answers failure (0 or NULL). */
+static BOOL scm_fail(DWORD error)
+{
+    errno = (int)error;
+    return 0;
+}
+
+static size_t scm_length(const WCHAR *text)
+{
+    size_t length = 0;
+    while (text[length])
+        length++;
+    return length;
+}
+
+/* Service names are compared without regard to (ASCII) case, as Windows does. */
+static int scm_same(const WCHAR *a, const WCHAR *b)
+{
+    for (; *a && *b; a++, b++)
+        if ((*a < 128 ? tolower(*a) : *a) != (*b < 128 ? tolower(*b) : *b))
+            return 0;
+    return *a == *b;
+}
+
+static SCM_SERVICE *scm_find(const WCHAR *name)
+{
+    size_t i;
+    for (i = 0; i < sizeof services / sizeof services[0]; i++)
+        if (services[i].used && scm_same(services[i].name, name))
+            return &services[i];
+    return NULL;
+}
+
+/* The service a handle from OpenServiceW or CreateServiceW stands for, while it is installed. */
+static SCM_SERVICE *scm_service(HANDLE handle)
+{
+    SCM_SERVICE *service = handle;
+    if (service < services || service >= services + sizeof services / sizeof services[0] || !service->used)
+        return NULL;
+    return service;
+}
+
+static void scm_set_state(SCM_SERVICE *service, DWORD state)
+{
+    service->status.currentState = state;
+    service->status.controlsAccepted = state == SERVICE_STOPPED ? 0 : 3; /* stop, pause and continue */
+}
+
+static const char *scm_state_name(DWORD state)
+{
+    return state == SERVICE_RUNNING ? "running" : state == SERVICE_PAUSED ? "paused" : "stopped";
+}
+
+HANDLE OpenSCManagerW(const WCHAR *machine, const WCHAR *database, DWORD access)
+{
+    winapi_trace("advapi32 OpenSCManagerW machine=%s database=%s access=0x%x", winapi_narrow(machine),
+                 winapi_narrow(database), access);
+    return &scm_manager;
+}
+
+HANDLE CreateServiceW(HANDLE manager, const WCHAR *name, const WCHAR *displayName, DWORD access, DWORD type,
+                      DWORD startType, DWORD errorControl, const WCHAR *path, const WCHAR *loadOrderGroup, DWORD *tagId,
+                      const WCHAR *dependencies, const WCHAR *user, const WCHAR *password)
+{
+    SCM_SERVICE *service = NULL;
+    size_t i;
+    winapi_trace("advapi32 CreateServiceW name=%s display=%s type=0x%x start=%u error=%u path=%s user=%s",
+                 winapi_narrow(name), winapi_narrow(displayName), type, startType, errorControl, winapi_narrow(path),
+                 winapi_narrow(user));
+    if (manager != &scm_manager)
+        return (HANDLE)(intptr_t)scm_fail(ERROR_INVALID_HANDLE);
+    if (!name || !*name || scm_length(name) >= SERVICE_NAME_LENGTH || !path || !*path
+        || (displayName && scm_length(displayName) >= SERVICE_NAME_LENGTH))
+        return (HANDLE)(intptr_t)scm_fail(ERROR_INVALID_PARAMETER);
+    if (scm_find(name))
+        return (HANDLE)(intptr_t)scm_fail(ERROR_SERVICE_EXISTS);
+    for (i = 0; i < sizeof services / sizeof services[0] && !service; i++)
+        if (!services[i].used)
+            service = &services[i];
+    if (!service)
+        return (HANDLE)(intptr_t)scm_fail(ERROR_NOT_ENOUGH_MEMORY);
+    memset(service, 0, sizeof *service);
+    service->used = 1;
+    memcpy(service->name, name, (scm_length(name) + 1) * sizeof(WCHAR));
+    if (!displayName || !*displayName)
+        displayName = name;
+    memcpy(service->displayName, displayName, (scm_length(displayName) + 1) * sizeof(WCHAR));
+    service->type = type;
+    service->startType = startType;
+    snprintf(service->path, sizeof service->path, "%s", winapi_narrow(path));
+    service->status.serviceType = type;
+    scm_set_state(service, SERVICE_STOPPED);
+    return service;
+}
+
+HANDLE OpenServiceW(HANDLE manager, const WCHAR *name, DWORD access)
+{
+    SCM_SERVICE *service;
+    winapi_trace("advapi32 OpenServiceW name=%s access=0x%x", winapi_narrow(name), access);
+    if (manager != &scm_manager)
+        return (HANDLE)(intptr_t)scm_fail(ERROR_INVALID_HANDLE);
+    service = name ? scm_find(name) : NULL;
+    if (!service)
+        return (HANDLE)(intptr_t)scm_fail(ERROR_SERVICE_DOES_NOT_EXIST);
+    return service;
+}
+
+BOOL DeleteService(HANDLE handle)
+{
+    SCM_SERVICE *service = scm_service(handle);
+    winapi_trace("advapi32 DeleteService %s", service ? winapi_narrow(service->name) : "(invalid handle)");
+    if (!service)
+        return scm_fail(ERROR_INVALID_HANDLE);
+    service->used = 0;
+    return 1;
+}
+
+BOOL CloseServiceHandle(HANDLE handle)
+{
+    winapi_trace("advapi32 CloseServiceHandle %p", handle);
+    return 1;
+}
+
+BOOL StartServiceW(HANDLE handle, DWORD argumentCount, const WCHAR **arguments)
+{
+    SCM_SERVICE *service = scm_service(handle);
+    winapi_trace("advapi32 StartServiceW %s arguments=%u", service ? winapi_narrow(service->name) : "(invalid handle)",
+                 argumentCount);
+    if (!service)
+        return scm_fail(ERROR_INVALID_HANDLE);
+    if (service->status.currentState != SERVICE_STOPPED)
+        return scm_fail(ERROR_SERVICE_ALREADY_RUNNING);
+    scm_set_state(service, SERVICE_RUNNING);
+    return 1;
+}
+
+BOOL ControlService(HANDLE handle, DWORD control, SERVICE_STATUS *status)
+{
+    SCM_SERVICE *service = scm_service(handle);
+    DWORD state;
+    winapi_trace("advapi32 ControlService %s control=%u", service ? winapi_narrow(service->name) : "(invalid handle)",
+                 control);
+    if (!service)
+        return scm_fail(ERROR_INVALID_HANDLE);
+    if (control == SERVICE_CONTROL_STOP)
+        state = SERVICE_STOPPED;
+    else if (control == SERVICE_CONTROL_PAUSE)
+        state = SERVICE_PAUSED;
+    else if (control == SERVICE_CONTROL_CONTINUE)
+        state = SERVICE_RUNNING;
+    else
+        return scm_fail(ERROR_INVALID_SERVICE_CONTROL);
+    if (service->status.currentState == SERVICE_STOPPED)
+        return scm_fail(ERROR_SERVICE_NOT_ACTIVE);
+    scm_set_state(service, state);
+    winapi_trace("advapi32 ControlService %s is %s", winapi_narrow(service->name), scm_state_name(state));
+    *status = service->status;
+    return 1;
+}
+
+BOOL QueryServiceStatus(HANDLE handle, SERVICE_STATUS *status)
+{
+    SCM_SERVICE *service = scm_service(handle);
+    winapi_trace("advapi32 QueryServiceStatus %s%s%s", service ? winapi_narrow(service->name) : "(invalid handle)",
+                 service ? " is " : "", service ? scm_state_name(service->status.currentState) : "");
+    if (!service)
+        return scm_fail(ERROR_INVALID_HANDLE);
+    *status = service->status;
+    return 1;
+}
+
+/* The services of the asked type (bits of SERVICE_WIN32 and SERVICE_DRIVER) and state, from *resume on:
+   the entries first, their names at the end of the buffer; ERROR_MORE_DATA with the size the rest needs
+   when not all fit. */
+BOOL EnumServicesStatusW(HANDLE manager, DWORD type, DWORD state, ENUM_SERVICE_STATUSW *buffer, DWORD size,
+                         DWORD *needed, DWORD *count, DWORD *resume)
+{
+    size_t i = resume ? *resume : 0, total = sizeof services / sizeof services[0];
+    char *end = (char *)buffer + size;
+    int full = 0;
+    winapi_trace("advapi32 EnumServicesStatusW type=0x%x state=%u size=%u resume=%u", type, state, size, (DWORD)i);
+    if (manager != &scm_manager)
+        return scm_fail(ERROR_INVALID_HANDLE);
+    *needed = 0;
+    *count = 0;
+    for (; i < total; i++)
+    {
+        SCM_SERVICE *service = &services[i];
+        int active = service->status.currentState != SERVICE_STOPPED;
+        size_t name = (scm_length(service->name) + 1) * sizeof(WCHAR);
+        size_t display = (scm_length(service->displayName) + 1) * sizeof(WCHAR);
+        size_t entry = sizeof(ENUM_SERVICE_STATUSW) + name + display;
+        if (!service->used || !(service->type & type) || !(state & (active ? SERVICE_ACTIVE : SERVICE_INACTIVE)))
+            continue;
+        if (!full && (char *)(buffer + *count + 1) + name + display <= end)
+        {
+            ENUM_SERVICE_STATUSW *target = buffer + (*count)++;
+            end -= name;
+            target->serviceName = memcpy(end, service->name, name);
+            end -= display;
+            target->displayName = memcpy(end, service->displayName, display);
+            target->status = service->status;
+            if (resume)
+                *resume = (DWORD)i + 1;
+            continue;
+        }
+        full = 1;
+        *needed += (DWORD)entry;
+    }
+    winapi_trace("advapi32 EnumServicesStatusW gave %u, %u bytes more needed", *count, *needed);
+    if (full)
+        return scm_fail(ERROR_MORE_DATA);
+    if (resume)
+        *resume = 0;
+    return 1;
+}
+
+/* CreateServiceW is given no dependencies, so no service depends on another. */
+BOOL EnumDependentServicesW(HANDLE handle, DWORD state, ENUM_SERVICE_STATUSW *buffer, DWORD size, DWORD *needed,
+                            DWORD *count)
+{
+    SCM_SERVICE *service = scm_service(handle);
+    winapi_trace("advapi32 EnumDependentServicesW %s state=%u", service ? winapi_narrow(service->name) : "(invalid handle)",
+                 state);
+    if (!service)
+        return scm_fail(ERROR_INVALID_HANDLE);
+    *needed = 0;
+    *count = 0;
+    return 1;
 }
