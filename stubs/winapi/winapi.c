@@ -460,6 +460,12 @@ static SCM_SERVICE *scm_service(HANDLE handle)
     return service;
 }
 
+/* The service's name for the record. */
+static const char *scm_name(const SCM_SERVICE *service)
+{
+    return service ? winapi_narrow(service->name) : "(invalid handle)";
+}
+
 static void scm_set_state(SCM_SERVICE *service, DWORD state)
 {
     service->status.currentState = state;
@@ -528,7 +534,7 @@ HANDLE OpenServiceW(HANDLE manager, const WCHAR *name, DWORD access)
 BOOL DeleteService(HANDLE handle)
 {
     SCM_SERVICE *service = scm_service(handle);
-    winapi_trace("advapi32 DeleteService %s", service ? winapi_narrow(service->name) : "(invalid handle)");
+    winapi_trace("advapi32 DeleteService %s", scm_name(service));
     if (!service)
         return scm_fail(ERROR_INVALID_HANDLE);
     service->used = 0;
@@ -544,8 +550,7 @@ BOOL CloseServiceHandle(HANDLE handle)
 BOOL StartServiceW(HANDLE handle, DWORD argumentCount, const WCHAR **arguments)
 {
     SCM_SERVICE *service = scm_service(handle);
-    winapi_trace("advapi32 StartServiceW %s arguments=%u", service ? winapi_narrow(service->name) : "(invalid handle)",
-                 argumentCount);
+    winapi_trace("advapi32 StartServiceW %s arguments=%u", scm_name(service), argumentCount);
     if (!service)
         return scm_fail(ERROR_INVALID_HANDLE);
     if (service->status.currentState != SERVICE_STOPPED)
@@ -558,8 +563,7 @@ BOOL ControlService(HANDLE handle, DWORD control, SERVICE_STATUS *status)
 {
     SCM_SERVICE *service = scm_service(handle);
     DWORD state;
-    winapi_trace("advapi32 ControlService %s control=%u", service ? winapi_narrow(service->name) : "(invalid handle)",
-                 control);
+    winapi_trace("advapi32 ControlService %s control=%u", scm_name(service), control);
     if (!service)
         return scm_fail(ERROR_INVALID_HANDLE);
     if (control == SERVICE_CONTROL_STOP)
@@ -581,8 +585,8 @@ BOOL ControlService(HANDLE handle, DWORD control, SERVICE_STATUS *status)
 BOOL QueryServiceStatus(HANDLE handle, SERVICE_STATUS *status)
 {
     SCM_SERVICE *service = scm_service(handle);
-    winapi_trace("advapi32 QueryServiceStatus %s%s%s", service ? winapi_narrow(service->name) : "(invalid handle)",
-                 service ? " is " : "", service ? scm_state_name(service->status.currentState) : "");
+    winapi_trace("advapi32 QueryServiceStatus %s%s%s", scm_name(service), service ? " is " : "",
+                 service ? scm_state_name(service->status.currentState) : "");
     if (!service)
         return scm_fail(ERROR_INVALID_HANDLE);
     *status = service->status;
@@ -640,8 +644,7 @@ BOOL EnumDependentServicesW(HANDLE handle, DWORD state, ENUM_SERVICE_STATUSW *bu
                             DWORD *count)
 {
     SCM_SERVICE *service = scm_service(handle);
-    winapi_trace("advapi32 EnumDependentServicesW %s state=%u", service ? winapi_narrow(service->name) : "(invalid handle)",
-                 state);
+    winapi_trace("advapi32 EnumDependentServicesW %s state=%u", scm_name(service), state);
     if (!service)
         return scm_fail(ERROR_INVALID_HANDLE);
     *needed = 0;
