@@ -52,7 +52,7 @@ namespace Tests
         [InlineData("Shutdown", "Time=2 Measure=Minutes IsForce=true", "timeout=120 force=1 reboot=0")]
         [InlineData("Restart", "Time=2 Measure=Minutes", "timeout=120 force=0 reboot=1")]
         [InlineData("Restart", "Time=2 Measure=Hours", "timeout=7200 force=0 reboot=1")]
-        [InlineData("Shutdown", "Time=2 Measure=Seconds", "timeout=0 force=0 reboot=0")]
+        [InlineData("Shutdown", "Time=2 Measure=Seconds", "timeout=2 force=0 reboot=0")]
         public void RemoteShutdownAndRestartPassTheWaitInSecondsAndTheMessage(string job, string wait, string expected)
         {
             var run = Run($"Computer.{job} MachineScopes=RemoteMachine RemoteMachine=localhost {wait} Message=Back in a while");
@@ -74,6 +74,7 @@ namespace Tests
         [Theory]
         [InlineData("Suspend", "Time=3 Measure=Hours", 0)]
         [InlineData("Hibernate", "Time=180 Measure=Minutes", 1)]
+        [InlineData("Suspend", "Time=10800 Measure=Seconds", 0)]
         public void AWakeUpAfterThreeHoursSetsARelativeTimerThatResumes(string job, string time, int hibernate)
         {
             var run = Run($"Computer.{job} IsWakeUp=true TimePickerType=Time {time}");
@@ -93,16 +94,16 @@ namespace Tests
 
             var passed = Run("Computer.Suspend IsWakeUp=true TimePickerType=TimePicker ExpressionValueTime=00:00:00");
             Assert.Equal(0, passed.Steps.ExitCode);
-            Assert.Contains("log: Skipped: the wake-up time is not", passed.Steps.Output);
+            Assert.Contains($"log: Skipped: the wake-up time {DateTime.Today.ToLongTimeString()} is not", passed.Steps.Output);
             Assert.Empty(passed.Calls);
         }
 
         [Fact]
         public void DisplaySetsTheModeOnlyForAKnownDeviceAndAcceptedMode()
         {
-            var run = Run(@"Computer.Display Device=\\.\DISPLAY1 Width=1280 Height=1024 Depth=32 Frequency=75");
+            var run = Run(@"Computer.Display Device=\\.\DISPLAY2 Width=1280 Height=1024 Depth=32 Frequency=75");
             Assert.True(run.Steps.ExitCode == 0, run.Steps.Output);
-            Assert.Equal("user32 ChangeDisplaySettingsW size=220 fields=0x5c0000 width=1280 height=1024 bits=32 frequency=75 flags=0x1",
+            Assert.Equal(@"user32 ChangeDisplaySettingsExW device=\\.\DISPLAY2 size=220 fields=0x5c0000 width=1280 height=1024 bits=32 frequency=75 flags=0x1",
                 run.Calls.Last());
 
             var unknown = Run(@"Computer.Display Device=\\.\DISPLAY9 Width=1280 Height=1024 Depth=32 Frequency=75");

@@ -55,7 +55,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
                 {
                     // Constructing the object applies the settings; any failure is reported as an
                     // invalid display.
-                    var val = new RuntimeResolution(width, height, depth, frequency);
+                    var val = new RuntimeResolution(device, width, height, depth, frequency);
                 }
                 catch (Exception)
                 {

@@ -50,14 +50,14 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
                 {
                     var duration = binder.Measure;
 
-                    // The value is read as a count of minutes.
+                    // The value is read in its measure and turned into a count of minutes.
                     calculatetime = Convert.ToInt32(binder.Time);
 
-                    // Millisecond and second durations are replaced by 1, so the shortest wake-up
-                    // delay is one minute.
+                    // Millisecond and second durations are converted to whole minutes, and the
+                    // shortest wake-up delay is one minute.
                     if (duration == Measure.Milliseconds || duration == Measure.Seconds)
                     {
-                        calculatetime = 1;
+                        calculatetime = Math.Max(1, calculatetime / (duration == Measure.Seconds ? 60 : 60000));
                     }
 
                     // Hours are converted to minutes, e.g. 3 hours gives 180.
@@ -140,7 +140,8 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
                     }
                     else
                     {
-                        // Logs the suspend-ignore message with an empty time string.
+                        // Logs the skip message, shared with the suspend step, with the picked time.
+                        strtime = inputDate.ToLongTimeString();
                         Log(R.ActivityRunningSuspendIgnore, strtime);
                     }
 

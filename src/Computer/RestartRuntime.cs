@@ -107,6 +107,10 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
                         // that exception's text.
                         throw new ActivityException(SessionError.ShutdownRestartError, ex.Message);
                     }
+                    finally
+                    {
+                        pingSender.Dispose();
+                    }
 
                 }
 
@@ -114,7 +118,8 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
 
                 measure = binder.Measure;
 
-                // Converts the wait into seconds, e.g. 5 minutes gives 300 and 2 hours gives 7200.
+                // Converts the wait into seconds, e.g. 5 minutes gives 300 and 2 hours gives 7200; any
+                // other measure passes the value through unchanged.
                 if (measure == Measure.Minutes)
                 {
                     waittime = waittime * 60;
@@ -124,13 +129,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
                 {
                     waittime = waittime * 60 * 60;                   
                 }
-                
-                // A wait given in seconds becomes 0, so the restart has no delay.
-                if (measure==Measure.Seconds)
-                {
-                    waittime = 0;
-                }
-                
+
                 Progress = 60;
 
                 try

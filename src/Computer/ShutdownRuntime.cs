@@ -102,13 +102,18 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
                         // a ping error end here with the same message.
                         throw new ActivityException(SessionError.ShutdownRestartError, R.MachinenotConnectedError);
                     }
+                    finally
+                    {
+                        pingSender.Dispose();
+                    }
 
                 }
 
                 waittime = binder.RTime;
                 measure = binder.Measure;
 
-                // Converts the wait into seconds, e.g. 2 minutes gives 120 and 1 hour gives 3600.
+                // Converts the wait into seconds, e.g. 2 minutes gives 120 and 1 hour gives 3600; any
+                // other measure passes the value through unchanged.
                 if (measure == Measure.Minutes)
                 {
                     waittime = waittime * 60;
@@ -117,13 +122,6 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
                 if (measure == Measure.Hours)
                 {
                     waittime = waittime * 60 * 60;                   
-                }
-
-                // A wait given in seconds becomes 0, so the shutdown happens with no delay; any
-                // other measure passes the value through unchanged.
-                if (measure == Measure.Seconds)
-                {
-                    waittime = 0;
                 }
 
                 Progress = 60;

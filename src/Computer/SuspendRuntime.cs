@@ -51,14 +51,14 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
                 {
                     var duration = binder.Measure;
 
-                    // The value is read as a count of minutes.
+                    // The value is read in its measure and turned into a count of minutes.
                     calculatetime = Convert.ToInt32(binder.Time);
 
-                    // Millisecond and second durations are replaced by 1, so the shortest wake-up
-                    // delay is one minute.
+                    // Millisecond and second durations are converted to whole minutes, and the
+                    // shortest wake-up delay is one minute.
                     if (duration == Measure.Milliseconds || duration == Measure.Seconds)
                     {
-                        calculatetime = 1;
+                        calculatetime = Math.Max(1, calculatetime / (duration == Measure.Seconds ? 60 : 60000));
                     }
                     // Hours are converted to minutes, e.g. 2 hours gives 120.
                     if (duration == Measure.Hours)
@@ -144,6 +144,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
                     }
                     else
                     {
+                       strtime = inputDate.ToLongTimeString();
                        Log(R.ActivityRunningSuspendIgnore, strtime);
                     }
 

@@ -38,13 +38,13 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
             try
             {
                 // The current default's full name is read before the deletion so it can be
-                // compared with the target.
-                LocalPrintServer localPrintServer = new LocalPrintServer();
-                PrintQueue defaultPrintQueue = localPrintServer.DefaultPrintQueue;
-                DefaultPrinter = defaultPrintQueue.FullName;
+                // compared with the target. With no default, DefaultPrintQueue is null.
+                using (LocalPrintServer localPrintServer = new LocalPrintServer())
+                using (PrintQueue defaultPrintQueue = localPrintServer.DefaultPrintQueue)
+                    DefaultPrinter = defaultPrintQueue.FullName;
             }
 
-            catch (System.ExecutionEngineException )
+            catch (Exception)
             {
 
                 throw new ActivityException(PrinterError.PrinterDoesnotExist, R.NoDefaultPrinter);

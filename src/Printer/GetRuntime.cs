@@ -63,8 +63,9 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                 }
                 try
                 {
-                    PrintQueue defaultprinter = new LocalPrintServer().DefaultPrintQueue;
-                    printerName = defaultprinter.FullName;
+                    using (LocalPrintServer localPrintServer = new LocalPrintServer())
+                    using (PrintQueue defaultprinter = localPrintServer.DefaultPrintQueue)
+                        printerName = defaultprinter.FullName;
 				}
                 catch (Exception ex)
                 {
@@ -206,7 +207,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                     // This reads the Device value of the connecting user's hive on the remote
                     // machine. Its first comma-separated field is taken as that user's default
                     // printer. On any failure the name stays empty.
-                    object devicevalue = GetValue(covns, RegHive.HKEY_CURRENT_USER, @"Software\\Microsoft\\Windows NT\\CurrentVersion\\Windows", "Device");
+                    object devicevalue = GetValue(covns, RegHive.HKEY_CURRENT_USER, "Software\\Microsoft\\Windows NT\\CurrentVersion\\Windows", "Device");
                     var deviceString = devicevalue.ToString();
                     var devices = deviceString.Split(new[] { ',' });
                     remotePrinterName =  devices[0].ToString();
@@ -219,7 +220,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                 ManagementObjectSearcher Wmi = new ManagementObjectSearcher(managementScope, new ObjectQuery(Query1));
                 try
                 {
-                    ManagementObjectCollection WmiCollection = Wmi.Get();
+                    using (ManagementObjectCollection WmiCollection = Wmi.Get())
                     foreach (ManagementObject WmiQueryObj in WmiCollection)
                     {
                         // A null property here throws, which ends the whole listing, because there
@@ -231,10 +232,10 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                         shared = WmiQueryObj.Properties["Shared"].Value.ToString();
                         queued = WmiQueryObj.Properties["Queued"].Value.ToString();
 		                
-		                if (WmiQueryObj["WorkOffline"].ToString().ToLower().Equals("true") || WmiQueryObj["PrinterStatus"].Equals(7))
-									        status = "Online";
-									       else
+		                if (WmiQueryObj["WorkOffline"].ToString().ToLower().Equals("true") || Convert.ToInt32(WmiQueryObj["PrinterStatus"]) == 7)
 									        status = "Offline";
+									       else
+									        status = "Online";
 
 		                if ((bool)WmiQueryObj["Default"])
 		                {
@@ -254,9 +255,6 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
 	                        {
                                 isdefault1 = "True";
 	                        }
-                            // Every remote row is stored as Online, whatever the status test above
-                            // gave.
-                            status = "Online";
 							
                         if (dataset != null)
                         {

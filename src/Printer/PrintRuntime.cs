@@ -69,8 +69,9 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                     {
                         // The default printer's name is read once, before printing starts, so
                         // every file in this run goes to the same queue.
-                        PrintQueue defaultprinter = new LocalPrintServer().DefaultPrintQueue;
-                        defaultPrintername = defaultprinter.FullName;
+                        using (LocalPrintServer localPrintServer = new LocalPrintServer())
+                        using (PrintQueue defaultprinter = localPrintServer.DefaultPrintQueue)
+                            defaultPrintername = defaultprinter.FullName;
 						}
                     catch (Exception ex)
                     {	
@@ -158,10 +159,10 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                     }
                     Progress = 80;
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is AmAbortException))
                 {
-                    // A failure during printing goes through Muffle and is reported as
-                    // PrinterNotFound carrying the original message.
+                    // A failure during printing, but not an abort, goes through Muffle and is
+                    // reported as PrinterNotFound carrying the original message.
                     Muffle(() => { throw new ActivityException(PrinterError.PrinterNotFound, ex.Message); });
 
                 }
@@ -173,8 +174,9 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                     {
                         // A web page always prints on the default printer; the print-on choice is
                         // never read for URLs.
-                        PrintQueue defaultprinter = new LocalPrintServer().DefaultPrintQueue;
-                        defaultPrintername = defaultprinter.FullName;
+                        using (LocalPrintServer localPrintServer = new LocalPrintServer())
+                        using (PrintQueue defaultprinter = localPrintServer.DefaultPrintQueue)
+                            defaultPrintername = defaultprinter.FullName;
                     }
                     catch (Exception ex)
                     {
@@ -198,7 +200,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                     if (IsTaskAborting)
                         throw new AmAbortException();
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (!(ex is AmAbortException))
                 {
                     Muffle(() => { throw new ActivityException(PrinterError.UrlDoesnotExist, ex.Message); });
 
@@ -224,6 +226,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
 		        request.Method = "HEAD"; //Get only the header information
 		        HttpWebResponse response = request.GetResponse() as HttpWebResponse;
 		        int statusCode = (int)response.StatusCode;
+		        response.Close();
 		        if (statusCode >= 100 && statusCode < 400) //Good requests
 		        {
                     return true;

@@ -95,7 +95,7 @@ int GetWindowTextW(HANDLE window, WCHAR *text, int size)
 /*
  * Stand-in for the Windows power, session, display and clock calls of the Computer jobs
  * (powrprof, user32, advapi32, kernel32). Each call logs one line and answers success; it fakes
- * one display device and its current mode, and changes nothing on this machine.
+ * two display devices and their current mode, and changes nothing on this machine.
  */
 
 typedef uint8_t BOOLEAN;
@@ -198,7 +198,7 @@ BOOL SetSystemTime(const SYSTEMTIME *time)
     return 1;
 }
 
-/* user32: one display device, \\.\DISPLAY1, and its current mode. */
+/* user32: two display devices, \\.\DISPLAY1 (the primary) and \\.\DISPLAY2, and one current mode for both. */
 typedef struct
 {
     DWORD size;
@@ -232,11 +232,11 @@ static void widen(WCHAR *target, const char *text, int size)
 BOOL EnumDisplayDevicesW(const WCHAR *device, DWORD index, DISPLAY_DEVICEW *displayDevice, DWORD flags)
 {
     winapi_trace("user32 EnumDisplayDevicesW device=%s index=%u flags=0x%x", winapi_narrow(device), index, flags);
-    if (device || index > 0)
+    if (device || index > 1)
         return 0;
-    widen(displayDevice->deviceName, "\\\\.\\DISPLAY1", 32);
+    widen(displayDevice->deviceName, index ? "\\\\.\\DISPLAY2" : "\\\\.\\DISPLAY1", 32);
     widen(displayDevice->deviceString, "Stand-in display adapter", 128);
-    displayDevice->stateFlags = 0x1 | 0x4; /* attached to the desktop, primary */
+    displayDevice->stateFlags = index ? 0x1 : 0x1 | 0x4; /* attached to the desktop; the first is primary */
     widen(displayDevice->deviceId, "", 128);
     widen(displayDevice->deviceKey, "", 128);
     return 1;
@@ -258,11 +258,11 @@ BOOL EnumDisplaySettingsW(const WCHAR *device, DWORD mode, DEVMODEW *devMode)
 }
 
 /* A mode with a zero value is refused (DISP_CHANGE_BADMODE); any other is accepted and not kept. */
-int32_t ChangeDisplaySettingsW(DEVMODEW *devMode, DWORD flags)
+int32_t ChangeDisplaySettingsExW(const WCHAR *device, DEVMODEW *devMode, void *window, DWORD flags, void *parameter)
 {
-    winapi_trace("user32 ChangeDisplaySettingsW size=%u fields=0x%x width=%u height=%u bits=%u frequency=%u flags=0x%x",
-                 devMode->size, devMode->fields, devMode->pelsWidth, devMode->pelsHeight, devMode->bitsPerPel,
-                 devMode->displayFrequency, flags);
+    winapi_trace("user32 ChangeDisplaySettingsExW device=%s size=%u fields=0x%x width=%u height=%u bits=%u frequency=%u "
+                 "flags=0x%x", winapi_narrow(device), devMode->size, devMode->fields, devMode->pelsWidth, devMode->pelsHeight,
+                 devMode->bitsPerPel, devMode->displayFrequency, flags);
     if (!devMode->pelsWidth || !devMode->pelsHeight || !devMode->bitsPerPel || !devMode->displayFrequency)
         return -2;
     return 0;

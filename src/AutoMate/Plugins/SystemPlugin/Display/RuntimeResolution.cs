@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 
 namespace AutoMate.Plugins.SystemPlugin.Display
 {
-    /// <summary>Constructing it sets the primary display to the given mode, through user32.</summary>
+    /// <summary>Constructing it sets the named display device to the given mode, through user32.</summary>
     public class RuntimeResolution
     {
         private const int ENUM_CURRENT_SETTINGS = -1, CDS_UPDATEREGISTRY = 0x1;
@@ -26,14 +26,14 @@ namespace AutoMate.Plugins.SystemPlugin.Display
         [DllImport("user32.dll", CharSet = CharSet.Unicode, EntryPoint = "EnumDisplaySettingsW")]
         private static extern bool EnumDisplaySettings(string device, int mode, ref DevMode devMode);
 
-        [DllImport("user32.dll", CharSet = CharSet.Unicode, EntryPoint = "ChangeDisplaySettingsW")]
-        private static extern int ChangeDisplaySettings(ref DevMode devMode, int flags);
+        [DllImport("user32.dll", CharSet = CharSet.Unicode, EntryPoint = "ChangeDisplaySettingsExW")]
+        private static extern int ChangeDisplaySettingsEx(string device, ref DevMode devMode, IntPtr window, int flags, IntPtr parameter);
 
-        /// <summary>Takes the current mode of the primary display, changes the four values and applies it.</summary>
-        public RuntimeResolution(int width, int height, int depth, int frequency)
+        /// <summary>Takes the current mode of the device (such as \\.\DISPLAY1), changes the four values and applies it.</summary>
+        public RuntimeResolution(string device, int width, int height, int depth, int frequency)
         {
             var mode = new DevMode { Size = (short)Marshal.SizeOf(typeof(DevMode)) };
-            if (!EnumDisplaySettings(null, ENUM_CURRENT_SETTINGS, ref mode))
+            if (!EnumDisplaySettings(device, ENUM_CURRENT_SETTINGS, ref mode))
                 throw new InvalidOperationException("The current display mode cannot be read.");
             mode.PelsWidth = width;
             mode.PelsHeight = height;
@@ -41,7 +41,7 @@ namespace AutoMate.Plugins.SystemPlugin.Display
             mode.DisplayFrequency = frequency;
             mode.Fields = DM_PELSWIDTH | DM_PELSHEIGHT | DM_BITSPERPEL | DM_DISPLAYFREQUENCY;
             // Negative results are refusals (DISP_CHANGE_BADMODE ...); 1 asks for a restart to take effect.
-            var result = ChangeDisplaySettings(ref mode, CDS_UPDATEREGISTRY);
+            var result = ChangeDisplaySettingsEx(device, ref mode, IntPtr.Zero, CDS_UPDATEREGISTRY, IntPtr.Zero);
             if (result < 0)
                 throw new InvalidOperationException("The display refused the mode (" + result + ").");
         }

@@ -22,7 +22,7 @@ namespace AutoMate.Resources.Plugins.SystemPlugin
         public static string ActivityInvalidDisplay = "The display device does not exist or does not accept the mode.";
         public static string ActivityRunningHibernate = "Hibernating the local machine.";
         public static string ActivityRunningSuspend = "Suspending the local machine.";
-        public static string ActivityRunningSuspendIgnore = "Skipped: the wake-up time{0} is not at least one minute ahead.";
+        public static string ActivityRunningSuspendIgnore = "Skipped: the wake-up time {0} is not at least one minute ahead.";
         public static string ActivityRunningLocklocalmachine = "Locking the local machine.";
         public static string ActivityRunningLogofflocalmachine = "Logging off the local machine.";
         public static string ActivityRunningLogofflocalmachineforce = "Logging off the local machine, forcing applications to close.";
