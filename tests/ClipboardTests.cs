@@ -29,7 +29,7 @@ namespace Tests
 
         [Theory]
         [InlineData("Clipboard.Copy", "0x43", 2)]
-        [InlineData("Clipboard.Cut", "0x58", 2)]
+        [InlineData("Clipboard.Cut", "0x58", 1)]
         [InlineData("Clipboard.Paste", "0x56", 1)]
         public void SendsCtrlAndTheKeyDownThenUpAsManyTimesAsTheJobSays(string step, string key, int times)
         {

@@ -79,11 +79,13 @@ namespace Tests
         [Fact]
         public void GetValueListsNameTypeAndDataOfEachValue()
         {
-            Make().Close();
+            using (var key = Make())
+                key.SetValue("b", new byte[] { 1, 2, 255 }, RegistryValueKind.Binary);
             var output = Ok($"Registry.GetValue Key={Key} ResultVar=vals").Output;
-            Assert.Contains("dataset vals (2 rows): Name | Type | Data", output);
+            Assert.Contains("dataset vals (3 rows): Name | Type | Data", output);
             Assert.Contains("s | String | text", output);
             Assert.Contains("n | DWord | 7", output);
+            Assert.Contains("b | Binary | 01 02 FF", output);
         }
 
         [Fact]
@@ -129,9 +131,8 @@ namespace Tests
         public void APathWithoutRootKeyFails()
         {
             Fails("RegistryError.NoRootKey", @"Registry.CreateKey Key=Software\X");
-            // GetValue and LoopValues wrap their own NoRootKey into FailedToFindKey; the message stays.
-            Fails("RegistryError.FailedToFindKey: The registry path does not start", @"Registry.GetValue Key=Software\X ResultVar=v");
-            Fails("RegistryError.FailedToFindKey: The registry path does not start", @"Registry.LoopValues Key=Software\X ResultVar=v");
+            Fails("RegistryError.NoRootKey", @"Registry.GetValue Key=Software\X ResultVar=v");
+            Fails("RegistryError.NoRootKey", @"Registry.LoopValues Key=Software\X ResultVar=v");
         }
 
         [Fact]

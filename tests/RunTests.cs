@@ -82,12 +82,13 @@ namespace Tests
         [Fact]
         public void AProgramThatOutlivesItsTimeLimitIsKilled()
         {
-            var program = Script("slow.cmd", "exec sleep 30");
+            var program = Script("slow.cmd", "echo started; exec sleep 30");
             var watch = Stopwatch.StartNew();
             var steps = Steps.Run("Run.Run File=" + program + " Dos=true WaitForEnd=true TerminateAfterTimeout=true " +
-                "TerminateAfterTimeoutLength=500 TerminateAfterTimeoutScale=Milliseconds ProcessIdVariable=pid");
+                "TerminateAfterTimeoutLength=500 TerminateAfterTimeoutScale=Milliseconds ProcessIdVariable=pid OutputVariable=out");
             Assert.Equal(0, steps.ExitCode);
             Assert.Contains("terminated", steps.Output);
+            Assert.Equal("started", Variable(steps, "out"));
             Assert.InRange(watch.Elapsed.TotalSeconds, 0, 10);
             Assert.Throws<ArgumentException>(() => Process.GetProcessById(int.Parse(Variable(steps, "pid"))));
         }

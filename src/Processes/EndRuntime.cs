@@ -59,8 +59,9 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
 				else if( !string.IsNullOrWhiteSpace( eBinder.ProcessId ) )
 				{
 					int pid = -1;
-					// An id that does not parse leaves pid at 0 rather than -1.
-					int.TryParse( eBinder.ProcessId, out pid );
+					// An id that does not parse gives -1, which no process has.
+					if( !int.TryParse( eBinder.ProcessId, out pid ) )
+						pid = -1;
 					serviceManager.EndProcessById( pid, eBinder.IsSendClose );
 				}
 				else

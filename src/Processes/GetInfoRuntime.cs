@@ -62,8 +62,9 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
 				else if( !string.IsNullOrWhiteSpace( giBinder.ProcessId ) )
 				{
 					int pid = -1;
-					// An id that does not parse leaves pid at 0, which is then looked up.
-					int.TryParse( giBinder.ProcessId, out pid );
+					// An id that does not parse gives -1, which no process has.
+					if( !int.TryParse( giBinder.ProcessId, out pid ) )
+						pid = -1;
 					procs = serviceManager.FindProcessById( pid, giBinder.bUseWMI );
 				}
 				else

@@ -61,9 +61,9 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
 				else if( !string.IsNullOrWhiteSpace( saBinder.ProcessId ) )
 				{
 					int pid = -1;
-					// An id that does not parse leaves pid at 0, which is then used as the process
-					// id.
-					int.TryParse( saBinder.ProcessId, out pid );
+					// An id that does not parse gives -1, which no process has.
+					if( !int.TryParse( saBinder.ProcessId, out pid ) )
+						pid = -1;
 					serviceManager.SetProcessAffinity( pid, affinity );
 				}
 				else

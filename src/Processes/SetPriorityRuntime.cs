@@ -65,10 +65,10 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
 				}
 				else if( !string.IsNullOrWhiteSpace( spBinder.ProcessId ) )
 				{
-					// If the id text does not parse, TryParse leaves pid at 0, not -1, and 0 is
-					// what gets passed on.
+					// An id text that does not parse gives -1, which no process has.
 					int pid = -1;
-					int.TryParse( spBinder.ProcessId, out pid );
+					if( !int.TryParse( spBinder.ProcessId, out pid ) )
+						pid = -1;
 					serviceManager.SetProcessPriority( pid, spBinder.Priority );
 				}
 				else

@@ -23,7 +23,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.RegistryKeys
             if (b.RegistryValueKindMethod == RegistryValueKindMethod.String)
             {
                 valueKind = "String";
-                valueData = b.ValueData;
+                valueData = b.RValueData;
              }
             else
             {

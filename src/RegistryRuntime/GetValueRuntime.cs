@@ -70,8 +70,8 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.RegistryRuntime
                 {
                     startKey += (keys[i]) + '\\';
                 }
-                var intermediateKey = startKey.Substring(0, startKey.Length - 1);
-                key = rootKey.OpenSubKey(intermediateKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                var intermediateKey = startKey.TrimEnd('\\');
+                key = rootKey.OpenSubKey(intermediateKey, RegistryKeyPermissionCheck.ReadSubTree);
 
                 if (key == null)
                 {
@@ -85,14 +85,15 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.RegistryRuntime
                 {
                     foreach (var vn in valueName)
                     {
-                        var vd = key.GetValue(vn).ToString();
+                        var vd = RegistryClient.RegistryClient.Text(key.GetValue(vn));
                         var vk = key.GetValueKind(vn).ToString();
                         output.Rows.Add(output.CreateRow(vn, vk.ToString(), vd.ToString()));
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is ActivityException))
             {
+                key?.Dispose();
                 throw new ActivityException(RegistryError.FailedToFindKey, ex.Message);
             }
             if (!string.IsNullOrEmpty(resultVariable))

@@ -56,15 +56,15 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.RegistryRuntime
                 {
                     startKey += keys[i] + '\\';
                 }
-                var intermediateKey = startKey.Substring(0, startKey.Length - 1);
-                key = rk.OpenSubKey(intermediateKey, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                var intermediateKey = startKey.TrimEnd('\\');
+                key = rk.OpenSubKey(intermediateKey, RegistryKeyPermissionCheck.ReadSubTree);
                 if (key == null)
                 {
                     throw new ActivityException(RegistryError.FailedToFindKey,
                                                  string.Format(R.RegistrykeynotExist_f, prk));
                 }
             }
-            catch (Exception ex)
+            catch (Exception ex) when (!(ex is ActivityException))
             {
                 throw new ActivityException(RegistryError.FailedToFindKey, ex.Message);
             }
@@ -74,7 +74,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.RegistryRuntime
 
             foreach (var vn in valueName)
             {
-                var vd = key.GetValue(vn).ToString();
+                var vd = RegistryClient.RegistryClient.Text(key.GetValue(vn));
                 var vk = key.GetValueKind(vn).ToString();
                 var item = new ValueInfo
                 {

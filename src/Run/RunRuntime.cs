@@ -546,7 +546,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Run
 				// an error code, and then the buffer is not used.
 				var error = (long)(IntPtr)FindExecutable(document, workingDirectory, sb);
 
-				if (error >= 32 && sb.Length > 0) //If the function fails error code, and sb is never filled
+				if (error > 32 && sb.Length > 0) //If the function fails error code, and sb is never filled
 				{
 					result = sb.ToString();
 				}
@@ -874,6 +874,8 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Run
 			string windowTitle = null;
 			string stdout = null;
 			string stderr = null;
+			System.Threading.Tasks.Task<string> stdoutRead = null;
+			System.Threading.Tasks.Task<string> stderrRead = null;
 			
 			// The window and exit code are only collected when the step waits for input or for
 			// exit. Otherwise the window outputs keep their empty defaults.
@@ -1004,15 +1006,14 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Run
 					
 						Muffle(delegate
 						{
-							// Both streams are drained to the end before waiting for exit, because
-							// a child blocked on a full output pipe never exits. Stdout is read
-							// before stderr, so a child that fills the stderr pipe while stdout is
-							// still open can still block here.
-							if (redirectStdout) // Read stdout first, due to deadlock potential
-								stdout = proc.StandardOutput.ReadToEnd();
+							// Both streams are drained to the end while the wait below runs, because
+							// a child blocked on a full output pipe never exits, and a child that
+							// keeps its output open must still meet the time limit and the abort.
+							if (redirectStdout)
+								stdoutRead = proc.StandardOutput.ReadToEndAsync();
 
 							if (redirectStderr)
-								stderr = proc.StandardError.ReadToEnd();
+								stderrRead = proc.StandardError.ReadToEndAsync();
 						});
 
 						r.DoWhile(delegate
@@ -1047,9 +1048,15 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Run
 						{
 							if (proc != null) exitCode = proc.ExitCode;
 						});
+
+						Muffle(delegate
+						{
+							stdout = stdoutRead?.Result;
+							stderr = stderrRead?.Result;
+						});
 					}
 				}
-				catch (Exception e)
+				catch (Exception e) when (!(e is AmAbortException))
 				{
 					throw new ActivityException(RunError.System, e.Message);
 				}

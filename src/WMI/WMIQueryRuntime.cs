@@ -72,8 +72,8 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.WMI
             }
             catch (Exception ex)
             {
-                // An error value matching none of these cases falls out of the switch, so the
-                // exception is swallowed and the step ends without a dataset.
+                // An error value matching none of these cases (None when the failure came after the
+                // query) passes the exception on unchanged.
                 switch (QueryStruct.error)
                 {
                     case WMIErrors.UserAccess:
@@ -88,6 +88,8 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.WMI
                         throw new ActivityException(WMIErrors.QueryReturnedNullValues, R.ErrorQueryReturnedNull);
                     case WMIErrors.Unknown:
                         throw new ActivityException(WMIErrors.Unknown, R.ErrorSetConnection);
+                    default:
+                        throw;
                 }
             }
         }

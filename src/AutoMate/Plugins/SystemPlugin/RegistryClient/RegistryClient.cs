@@ -48,7 +48,17 @@ namespace AutoMate.Plugins.SystemPlugin.RegistryClient
         public static string ReadValue(string key, string name)
         {
             using (var k = Open(key, false))
-                return System.Convert.ToString(Value(k, key, name, RegistryValueOptions.None), CultureInfo.InvariantCulture);
+                return Text(Value(k, key, name, RegistryValueOptions.None));
+        }
+
+        /// <summary>The data as text: binary as hex bytes (01 02 FF), multi-string one string a line.</summary>
+        public static string Text(object data)
+        {
+            if (data is byte[] bytes)
+                return System.BitConverter.ToString(bytes).Replace('-', ' ');
+            if (data is string[] lines)
+                return string.Join(System.Environment.NewLine, lines);
+            return System.Convert.ToString(data, CultureInfo.InvariantCulture);
         }
 
         /// <summary>Gives the key the new name under the same parent: copies it (values and subkeys), then deletes it.</summary>

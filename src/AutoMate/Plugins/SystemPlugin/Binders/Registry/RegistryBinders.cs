@@ -17,7 +17,8 @@ namespace AutoMate.Plugins.SystemPlugin.Binders.Registry
         public string RValueName => Resolve(ValueName);
         public RegistryValueKindMethod RegistryValueKindMethod { get; set; }
         public string ValueData { get; set; }
-        public string RValueData => RFilter(ValueData, "ValueData");
+        // May be empty: a String value can hold empty text.
+        public string RValueData => Resolve(ValueData);
     }
 
     public class DeleteKeyBinder : GenericBinder
