@@ -31,14 +31,14 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
       if (string.IsNullOrWhiteSpace(binder.RemoteMachine))
       {
         LocalManager localManager = new LocalManager();
-        localManager.Context = (IRuntimeContext) this;
-        manager = (SystemManager) localManager;
+        localManager.Context = this;
+        manager = localManager;
       }
       else
       {
         RemoteManager remoteManager = new RemoteManager(binder.RFilter(binder.RemoteMachine, "RemoteMachine"), binder.RFilter(binder.RemoteDomain, "RemoteDomain"), binder.RFilter(binder.RemoteUsername, "RemoteUsername"), binder.RFilter(binder.RemotePassword, "RemotePassword"));
-        remoteManager.Context = (IRuntimeContext) this;
-        manager = (SystemManager) remoteManager;
+        remoteManager.Context = this;
+        manager = remoteManager;
       }
       Log(R.Connecting);
       manager.Connect();
@@ -54,10 +54,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
       }
       catch (Exception ex)
       {
-        throw new ActivityException((IConvertible) ProcessError.Default, R.ErrorProcInfoError_f, new object[1]
-        {
-          (object) ex.Message
-        });
+        throw new ActivityException(ProcessError.Default, R.ErrorProcInfoError_f, ex.Message);
       }
       finally
       {
@@ -71,7 +68,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
         Regex pattern = binder.RNamePattern;
         // A name that produced no usable pattern is reported as not found.
         if (pattern == null)
-          throw new ActivityException((IConvertible) ProcessError.NotFound, R.ErrorProcNotFound);
+          throw new ActivityException(ProcessError.NotFound, R.ErrorProcNotFound);
         processInfoList = processInfoList.Where(p =>
         {
           if (!pattern.IsMatch(p.Name) && !pattern.IsMatch(p.PathlessFileName))
@@ -95,24 +92,23 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
           "WindowClass",
           "WindowHandle"
         });
-        foreach (ProcessInfo processInfo1 in processInfoList)
+        foreach (ProcessInfo processInfo in processInfoList)
         {
-          ProcessInfo processInfo2 = processInfo1;
-          IntPtr zero = IntPtr.Zero;
-          string str = null;
-          string windowTextW = null;
-          if ((binder).Locality == ProcessLocality.Local && processInfo2.Properties.ContainsKey("MainWindowHandle"))
+          IntPtr windowHandle = IntPtr.Zero;
+          string windowClass = null;
+          string windowTitle = null;
+          if (binder.Locality == ProcessLocality.Local && processInfo.Properties.ContainsKey("MainWindowHandle"))
           {
-            int result;
-            if (int.TryParse(processInfo2.Properties["MainWindowHandle"], out result))
-              zero = (IntPtr) result;
-            if (zero != IntPtr.Zero)
+            int handle;
+            if (int.TryParse(processInfo.Properties["MainWindowHandle"], out handle))
+              windowHandle = (IntPtr) handle;
+            if (windowHandle != IntPtr.Zero)
             {
-              str = Windows.GetWindowClassW(zero);
-              windowTextW = Windows.GetWindowTextW(zero);
+              windowClass = Windows.GetWindowClassW(windowHandle);
+              windowTitle = Windows.GetWindowTextW(windowHandle);
             }
           }
-          table.AddRow((object) processInfo2.FileName, (object) processInfo2.Id, (object) windowTextW, (object) str, (object) zero);
+          table.AddRow(processInfo.FileName, processInfo.Id, windowTitle, windowClass, windowHandle);
         }
         CreateDataset(binder.ResultDataset, table);
       }

@@ -31,13 +31,13 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
       SystemManager manager;
       if (binder.Locality == ProcessLocality.Local)
       {
-        manager = (SystemManager) new LocalManager();
-        manager.Context = (IRuntimeContext) this;
+        manager = new LocalManager();
+        manager.Context = this;
       }
       else
       {
-        manager = (SystemManager) new RemoteManager(binder.RFilter(binder.RemoteMachine, "RemoteMachine"), binder.RFilter(binder.RemoteDomain, "RemoteDomain"), binder.RFilter(binder.RemoteUsername, "RemoteUsername"), binder.RFilter(binder.RemotePassword, "RemotePassword"));
-        manager.Context = (IRuntimeContext) this;
+        manager = new RemoteManager(binder.RFilter(binder.RemoteMachine, "RemoteMachine"), binder.RFilter(binder.RemoteDomain, "RemoteDomain"), binder.RFilter(binder.RemoteUsername, "RemoteUsername"), binder.RFilter(binder.RemotePassword, "RemotePassword"));
+        manager.Context = this;
       }
       Progress = 25;
       Log(R.Connecting);
@@ -58,7 +58,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
         {
           // Muffle wraps the lookup; if it swallows a failure, processes may keep its previous
           // value from an earlier pass.
-          Muffle((Action) (() => processes = GetRunningProcesses(manager, binder)));
+          Muffle(() => processes = GetRunningProcesses(manager, binder));
           if (IsTaskAborting)
             throw new AmAbortException();
           if (binder.SearchCriteria == ProcessCriteria.Name)
@@ -106,30 +106,29 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
           "WindowClass",
           "WindowHandle"
         });
-        foreach (ProcessInfo processInfo in processes)
+        foreach (ProcessInfo p in processes)
         {
-          ProcessInfo p = processInfo;
           if (IsTaskAborting)
             throw new AmAbortException();
-          IntPtr zero = IntPtr.Zero;
-          string str = null;
-          string windowTextW = null;
+          IntPtr windowHandle = IntPtr.Zero;
+          string windowClass = null;
+          string windowTitle = null;
           // Window details are read only for local processes, because a remote handle has no
           // meaning on this machine.
-          if ((binder).Locality == ProcessLocality.Local && p.Properties.ContainsKey("MainWindowHandle"))
+          if (binder.Locality == ProcessLocality.Local && p.Properties.ContainsKey("MainWindowHandle"))
           {
-            int result;
+            int handle;
             // A handle that is missing or does not parse stays zero, leaving the class and title
             // null.
-            if (int.TryParse(p.Properties["MainWindowHandle"], out result))
-              zero = (IntPtr) result;
-            if (zero != IntPtr.Zero)
+            if (int.TryParse(p.Properties["MainWindowHandle"], out handle))
+              windowHandle = (IntPtr) handle;
+            if (windowHandle != IntPtr.Zero)
             {
-              str = Windows.GetWindowClassW(zero);
-              windowTextW = Windows.GetWindowTextW(zero);
+              windowClass = Windows.GetWindowClassW(windowHandle);
+              windowTitle = Windows.GetWindowTextW(windowHandle);
             }
           }
-          dataset.AddRow((object) p.FileName, (object) p.Id, (object) windowTextW, (object) str, (object) zero);
+          dataset.AddRow(p.FileName, p.Id, windowTitle, windowClass, windowHandle);
         }
         CreateDataset(binder.ResultDataset, dataset);
       }
@@ -147,26 +146,25 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
         });
         if (first != null)
         {
-          foreach (ProcessInfo processInfo in first)
+          foreach (ProcessInfo p in first)
           {
-            ProcessInfo p = processInfo;
             if (IsTaskAborting)
               throw new AmAbortException();
-            IntPtr zero = IntPtr.Zero;
-            string str = null;
-            string windowTextW = null;
-            if ((binder).Locality == ProcessLocality.Local && p.Properties.ContainsKey("MainWindowHandle"))
+            IntPtr windowHandle = IntPtr.Zero;
+            string windowClass = null;
+            string windowTitle = null;
+            if (binder.Locality == ProcessLocality.Local && p.Properties.ContainsKey("MainWindowHandle"))
             {
-              int result;
-              if (int.TryParse(p.Properties["MainWindowHandle"], out result))
-                zero = (IntPtr) result;
-              if (zero != IntPtr.Zero)
+              int handle;
+              if (int.TryParse(p.Properties["MainWindowHandle"], out handle))
+                windowHandle = (IntPtr) handle;
+              if (windowHandle != IntPtr.Zero)
               {
-                str = Windows.GetWindowClassW(zero);
-                windowTextW = Windows.GetWindowTextW(zero);
+                windowClass = Windows.GetWindowClassW(windowHandle);
+                windowTitle = Windows.GetWindowTextW(windowHandle);
               }
             }
-            dataset.AddRow((object) p.FileName, (object) p.Id, (object) windowTextW, (object) str, (object) zero);
+            dataset.AddRow(p.FileName, p.Id, windowTitle, windowClass, windowHandle);
           }
         }
         CreateDataset(binder.ResultDataset, dataset);
@@ -185,10 +183,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Processes
       }
       catch (Exception ex)
       {
-        throw new ActivityException((IConvertible) ProcessError.Default, R.ErrorProcInfoError_f, new object[1]
-        {
-          (object) ex.Message
-        });
+        throw new ActivityException(ProcessError.Default, R.ErrorProcInfoError_f, ex.Message);
       }
     }
   }
