@@ -132,8 +132,6 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
 			}
             if (binder.MachineScopes == MachineScopes.RemoteMachine)
             {
-                var printerName1 = string.Empty;
-                var isdefault1 = string.Empty;
                 if (!string.IsNullOrEmpty(values))
                 {
                     dataset = new DataSet(new[] { "PrinterName", "Status", "PortName", "DriverName", "DeviceID", "IsQueued", "IsShared", "IsDefault" });
@@ -146,31 +144,31 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
 
                 Log(R.ActivityRunningPrinterGetMachineName,remoteComputername);
 
-                string Query1 = "SELECT * FROM WIN32_Printer";
+                string query = "SELECT * FROM WIN32_Printer";
 
                 string connectpath = @"\root\cimv2";
 
-                ConnectionOptions options1 = new ConnectionOptions();
-                options1.Impersonation = ImpersonationLevel.Impersonate;
-                options1.Authentication = AuthenticationLevel.Default;
+                ConnectionOptions options = new ConnectionOptions();
+                options.Impersonation = ImpersonationLevel.Impersonate;
+                options.Authentication = AuthenticationLevel.Default;
                 if (string.IsNullOrEmpty(remoteComputerDomain))
                 {
-                    options1.Username = remoteComputername + @"\" + remoteComputerUsername;
-                    options1.Authority = null;   // local domain no authority
+                    options.Username = remoteComputername + @"\" + remoteComputerUsername;
+                    options.Authority = null;   // local domain no authority
                 }
                 else
                 {
-                    options1.Username = remoteComputerUsername;
-                    options1.Authority = "NTLMdomain:" + remoteComputerDomain;
+                    options.Username = remoteComputerUsername;
+                    options.Authority = "NTLMdomain:" + remoteComputerDomain;
                 }
-                options1.Password = remoteComputerPassword;
-                options1.EnablePrivileges = true;
+                options.Password = remoteComputerPassword;
+                options.EnablePrivileges = true;
 
                 //Create a scope object to hold the connection options
                 ManagementScope managementScope = new ManagementScope();
                 // Gives a path such as \\HOST\root\cimv2.
                 managementScope.Path = new ManagementPath(@"\\" + remoteComputername + connectpath);
-                managementScope.Options = options1;
+                managementScope.Options = options;
                 
                 try
                 {
@@ -217,7 +215,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                     remotePrinterName = string.Empty;
                 }
 
-                ManagementObjectSearcher Wmi = new ManagementObjectSearcher(managementScope, new ObjectQuery(Query1));
+                ManagementObjectSearcher Wmi = new ManagementObjectSearcher(managementScope, new ObjectQuery(query));
                 try
                 {
                     using (ManagementObjectCollection WmiCollection = Wmi.Get())
@@ -225,7 +223,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                     {
                         // A null property here throws, which ends the whole listing, because there
                         // is no catch around the loop.
-                        var printerNum = WmiQueryObj.Properties["Name"].Value.ToString();
+                        var wmiPrinterName = WmiQueryObj.Properties["Name"].Value.ToString();
 									    portName = WmiQueryObj.Properties["PortName"].Value.ToString();
                         driverName = WmiQueryObj.Properties["DriverName"].Value.ToString();
                         deviceID = WmiQueryObj.Properties["DeviceID"].Value.ToString();
@@ -239,26 +237,26 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
 
 		                if ((bool)WmiQueryObj["Default"])
 		                {
-                            defaultPrintername = printerNum;
-							isdefault1 = "True";
+                            defaultPrintername = wmiPrinterName;
+							isdefault = "True";
 									}
                         if ((bool?)WmiQueryObj["Default"] == true)
                         {
-                            defaultPrintername = printerNum;
-                            isdefault1 = "True";
+                            defaultPrintername = wmiPrinterName;
+                            isdefault = "True";
                         }
                             // The Default flag from WMI is set aside and the mark is taken again
                             // from the registry name, compared without regard to case; so rows and
                             // result agree on which printer is the default.
-                            isdefault1 = "False";
-                            if (remotePrinterName.Equals(printerNum, StringComparison.InvariantCultureIgnoreCase))
+                            isdefault = "False";
+                            if (remotePrinterName.Equals(wmiPrinterName, StringComparison.InvariantCultureIgnoreCase))
 	                        {
-                                isdefault1 = "True";
+                                isdefault = "True";
 	                        }
 							
                         if (dataset != null)
                         {
-                            dataset.Rows.Add(dataset.CreateRow(printerNum, status, portName, driverName, deviceID, queued, shared, isdefault1));
+                            dataset.Rows.Add(dataset.CreateRow(wmiPrinterName, status, portName, driverName, deviceID, queued, shared, isdefault));
                         }
 
 																	}

@@ -23,7 +23,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
 	    AmlParam p = args.Parameters;
 		var binder = args.Binder as SetBinder;
 		var printerName = binder.RPrinterName;
-        var flag = false;
+        var printerFound = false;
         var installedprinter = string.Empty;
 
         if (PrinterSettings.InstalledPrinters.Count == 0)
@@ -40,12 +40,12 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                         // the installed spelling, is passed on.
                         if(installedprinter.Equals(printerName, StringComparison.InvariantCultureIgnoreCase))
                         {
-                            flag = true;
+                            printerFound = true;
 							}
 
 		    }
 
-            if (!flag)
+            if (!printerFound)
                 {
                 throw new ActivityException(PrinterError.PrinterNotFound, R.ActivityRunningPrinterDeletenotExist, printerName);
                 }
