@@ -40,13 +40,12 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
           else
           {
             // When no server is configured, a fixed host is used.
-            string str = "time.chu.nrc.ca";
-            TimerClient.TimeserverSet(str);
+            TimerClient.TimeserverSet("time.chu.nrc.ca");
           }
         }
         catch (Exception ex)
         {
-          throw new ActivityException((IConvertible) SystmeTimeError.DateTime, ex.Message);
+          throw new ActivityException(SystmeTimeError.DateTime, ex.Message);
         }
       }
       if (binder.SetDateAndTimeType == SetDateAndTimeType.ExpressionValue)
@@ -63,7 +62,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
         }
         catch (Exception ex)
         {
-          throw new ActivityException((IConvertible) SystmeTimeError.DateTime, ex.Message);
+          throw new ActivityException(SystmeTimeError.DateTime, ex.Message);
         }
       }
       Progress = 90;

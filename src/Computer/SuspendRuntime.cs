@@ -84,9 +84,9 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Computer
                 #region "TIMEPICKER"
                 if (binder.TimePickerType == TimePickerType.TimePicker)
                 {          
-                    int hours = Convert.ToInt32(binder.ExpressionValueTime.Value.Hour.ToString("D2"));
-                    int mints = Convert.ToInt32(binder.ExpressionValueTime.Value.Minute.ToString("D2"));
-                    int secs = Convert.ToInt32(binder.ExpressionValueTime.Value.Second.ToString("D2"));
+                    int hours = binder.ExpressionValueTime.Value.Hour;
+                    int mints = binder.ExpressionValueTime.Value.Minute;
+                    int secs = binder.ExpressionValueTime.Value.Second;
 
                     Progress = 60;
 

@@ -13,10 +13,9 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.EnvironmentVariables
     public static EnvironmentVariableTarget GetScopeFromString(string varScope)
     {
       EnvironmentVariableTarget variableTarget = EnvironmentVariableTarget.User;
-      string scope = varScope;
-      if (scope != null)
+      if (varScope != null)
       {
-        switch (scope)
+        switch (varScope)
         {
           case "user":
             variableTarget = EnvironmentVariableTarget.User;
@@ -28,10 +27,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.EnvironmentVariables
             variableTarget = EnvironmentVariableTarget.Process;
             break;
           default:
-            throw new ActivityException((IConvertible) EnvironmentVariablesError.InvalidScope, R.ErrorEnvironmentVariableInvalidScope_f, new object[1]
-            {
-              (object) varScope
-            });
+            throw new ActivityException(EnvironmentVariablesError.InvalidScope, R.ErrorEnvironmentVariableInvalidScope_f, varScope);
         }
       }
       return variableTarget;

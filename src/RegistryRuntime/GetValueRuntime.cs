@@ -87,7 +87,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.RegistryRuntime
                     {
                         var vd = RegistryClient.RegistryClient.Text(key.GetValue(vn));
                         var vk = key.GetValueKind(vn).ToString();
-                        output.Rows.Add(output.CreateRow(vn, vk.ToString(), vd.ToString()));
+                        output.Rows.Add(output.CreateRow(vn, vk, vd));
                     }
                 }
             }

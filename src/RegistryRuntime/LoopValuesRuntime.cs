@@ -79,8 +79,8 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.RegistryRuntime
                 var item = new ValueInfo
                 {
                     Name = vn,
-                    Type = vk.ToString(),
-                    Data = vd.ToString()
+                    Type = vk,
+                    Data = vd
                 };
                 items.Add(item);
             }

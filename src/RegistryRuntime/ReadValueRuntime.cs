@@ -31,8 +31,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.RegistryRuntime
             
             valueData = RegistryClient.RegistryClient.ReadValue(registryKey, valueName);
           
-            var t = valueData;
-            UpdateVariable(resultVariable, t);
+            UpdateVariable(resultVariable, valueData);
             Progress = 90;
         }
     }

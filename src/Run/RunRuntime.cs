@@ -544,7 +544,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Run
 
 				// FindExecutable returns a value greater than 32 on success. Anything smaller is
 				// an error code, and then the buffer is not used.
-				var error = (long)(IntPtr)FindExecutable(document, workingDirectory, sb);
+				var error = (long)FindExecutable(document, workingDirectory, sb);
 
 				if (error > 32 && sb.Length > 0) //If the function fails error code, and sb is never filled
 				{

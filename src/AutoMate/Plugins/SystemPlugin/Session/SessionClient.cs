@@ -66,7 +66,7 @@ namespace AutoMate.Plugins.SystemPlugin.Session
         public static void SetWaitForWakeUpTime(string minutes)
         {
             // A negative due time is relative, in 100-nanosecond units.
-            WakeUP.Set(-long.Parse(minutes) * 60 * 10000000);
+            WakeUP.Set(-long.Parse(minutes) * TimeSpan.TicksPerMinute);
         }
 
         public static void Lockworkstation()
