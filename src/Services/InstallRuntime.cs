@@ -18,7 +18,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Services
 	{
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var binder = ((RuntimeEventArgs) args).Binder as InstallBinder;
+            var binder = args.Binder as InstallBinder;
 
 			var servicePath = binder.RServicePath;
 			var displayName = binder.RDisplayName;
@@ -38,7 +38,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Services
 
             // The binder is re-cast to ServicesBinder; a null result would fail inside
             // GetSystemManager at UseRemote.
-            using (var manager = GetSystemManager(((RuntimeEventArgs)args).Binder as ServicesBinder))
+            using (var manager = GetSystemManager(args.Binder as ServicesBinder))
             {
                 var remoteManager = manager as RemoteManager;
                 if (remoteManager != null)

@@ -18,7 +18,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Services
 	{
         protected override void ExecuteStep(ExecuteArgs args)
 		{
-			var binder = ((RuntimeEventArgs)args).Binder as ListBinder;
+			var binder = args.Binder as ListBinder;
 			var resultDataSet = binder.RResultDataSet;
 			var includeDevices = binder.IncludeDrivers;
 

@@ -18,7 +18,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Services
         protected override void ExecuteStep(ExecuteArgs args)
         {
             // A non-PauseBinder binder becomes null here and throws on the next line.
-            var binder = ((RuntimeEventArgs)args).Binder as PauseBinder;
+            var binder = args.Binder as PauseBinder;
 
             var serviceToPause = binder.RServiceName;
 

@@ -18,7 +18,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Services
         protected override void ExecuteStep(ExecuteArgs args)
         {
             // A non-ResumeBinder binder becomes null here and throws on the next line.
-            var binder = ((RuntimeEventArgs)args).Binder as ResumeBinder;
+            var binder = args.Binder as ResumeBinder;
             var serviceToResume = binder.RServiceName;
 
             // One minute, applied through manager.Timeout before Connect.

@@ -19,7 +19,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Services
         protected override void ExecuteStep(ExecuteArgs args)
         {
             // A non-StartBinder binder becomes null here and throws on the next line.
-            var binder = ((RuntimeEventArgs)args).Binder as StartBinder;
+            var binder = args.Binder as StartBinder;
             var serviceToStart = binder.RServiceName;
 
             // One minute, set on the manager before Connect so it governs the start call.

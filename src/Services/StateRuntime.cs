@@ -17,13 +17,13 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Services
 	{
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var binder = ((RuntimeEventArgs)args).Binder as StateBinder;
+            var binder = args.Binder as StateBinder;
             var serviceToCheck = binder.RServiceName;
             string state = null;
 
             // The result variable is resolved before connecting, so it also appears in the log
             // message.
-            var returnVariable = GetVariable(((RuntimeEventArgs)args).Parameters, "RESULTVARIABLE", true);
+            var returnVariable = GetVariable(args.Parameters, "RESULTVARIABLE", true);
 
             Progress = 50;
 

@@ -18,7 +18,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Services
         protected override void ExecuteStep(ExecuteArgs args)
         {
             // A non-StopBinder binder becomes null here and throws on the next line.
-            var binder = ((RuntimeEventArgs)args).Binder as StopBinder;
+            var binder = args.Binder as StopBinder;
             var serviceToStop = binder.RServiceName;
 
             // One minute, set on the manager before Connect so it governs the stop call.

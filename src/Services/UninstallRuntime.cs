@@ -23,7 +23,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Services
 		{
             // The as cast yields null for any other binder type, so a mismatched binder fails at
             // the next line with a NullReferenceException.
-            var binder = ((RuntimeEventArgs)args).Binder as UninstallBinder;
+            var binder = args.Binder as UninstallBinder;
 
 			var serviceToUninstall = binder.RServiceName;
 

@@ -20,11 +20,11 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Timer
             double elapsed = 0;
             Measure form;
 
-            var parameters = ((RuntimeEventArgs) args).Parameters;
-            var binder = (ReadBinder) ((RuntimeEventArgs) args).Binder;
+            var parameters = args.Parameters;
+            var binder = (ReadBinder) args.Binder;
             form = binder.Scale;
             returnVariable = binder.RResultVariable;
-            var sessionName = ((GenericBinder) binder).SessionName;
+            var sessionName = binder.SessionName;
 
             // A session name that was never started throws from the indexer; the value must be a
             // TimeContainer or the cast fails.

@@ -15,10 +15,10 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Timer
 	{
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var parameters = ((RuntimeEventArgs)args).Parameters;
-            var binder = (StartBinder)((RuntimeEventArgs)args).Binder;
+            var parameters = args.Parameters;
+            var binder = (StartBinder)args.Binder;
 
-            var sessionName = ((GenericBinder) binder).SessionName;
+            var sessionName = binder.SessionName;
 
             Log(R.ActivityRunningTimerStart, sessionName);
 

@@ -19,12 +19,12 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Timer
             string returnVariable;
             double elapsed = 0;
             Measure form;
-            var parameters = ((RuntimeEventArgs)args).Parameters;
-            var binder = (StopBinder)((RuntimeEventArgs)args).Binder;
+            var parameters = args.Parameters;
+            var binder = (StopBinder)args.Binder;
             returnVariable = binder.RResultVariable;
             form = binder.Scale;
 
-            var sessionName = ((GenericBinder)binder).SessionName;
+            var sessionName = binder.SessionName;
 
             // Unlike the read step, stop removes the session, so a later read or stop of the same
             // name fails until it is started again.

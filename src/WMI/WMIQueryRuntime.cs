@@ -22,7 +22,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.WMI
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            var binder = (WMIQueryBinder)((RuntimeEventArgs)args).Binder;
+            var binder = (WMIQueryBinder)args.Binder;
             var client = new WMIClient();
             WMIStruct QueryStruct = new WMIStruct();
             DataSet queryReturn = null;
