@@ -208,7 +208,7 @@ namespace AutoMate.Plugins.SystemPlugin.Runtime.Activities.Printer
                     object devicevalue = GetValue(covns, RegHive.HKEY_CURRENT_USER, "Software\\Microsoft\\Windows NT\\CurrentVersion\\Windows", "Device");
                     var deviceString = devicevalue.ToString();
                     var devices = deviceString.Split(new[] { ',' });
-                    remotePrinterName =  devices[0].ToString();
+                    remotePrinterName =  devices[0];
                 }
                 catch (Exception ex)
                 {
